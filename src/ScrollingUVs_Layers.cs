@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class ScrollingUVs_Layers : MonoBehaviour
+{
+	
+	public Vector2 uvAnimationRate = new Vector2( 1.0f, 0.0f );
+	public string textureName = "_MainTex";
+ 
+	Vector2 uvOffset = Vector2.zero;
+
+	[SerializeField] private Material[] cMaterials;
+	
+	void Start()
+	{
+		if (cMaterials.Length <= 0)
+		{
+			return;
+		}
+		
+		Renderer renderer = GetComponent<Renderer>();
+		int materialCount = PlayerPrefsManager.GetLastLiquidMaterial();
+		renderer.material = cMaterials[materialCount];
+	}
+
+	void LateUpdate() 
+	{
+		uvOffset += ( uvAnimationRate * Time.deltaTime );
+		if( GetComponent<Renderer>().enabled )
+		{
+			GetComponent<Renderer>().sharedMaterial.SetTextureOffset( textureName, uvOffset );
+		}
+	}
+ 
+}
