@@ -24,8 +24,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object
             => (T)(Object)((GameObject)(Object)original).Clone(parent);
 
-        public static T FindObjectOfType<T>() where T : Object
-            => Engine.scene.Where(g => g.activeSelf).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => Engine.Active().OfType<T>().FirstOrDefault();
     }
 
     public class Component : Object
@@ -359,10 +358,12 @@ namespace UnityEngine
                 coroutines.Add((routine, frame));
         }
 
+        // the components of the active objects, as they stand now
+        internal static List<Component> Active() => scene.Where(g => g.activeSelf).SelectMany(g => g.components).ToList();
+
         static void Call(string method, HashSet<MonoBehaviour> once = null)
         {
-            var behaviours = scene.ToList().Where(g => g.activeSelf).SelectMany(g => g.components.ToList());
-            foreach (MonoBehaviour b in behaviours.OfType<MonoBehaviour>().Where(b => b.enabled))
+            foreach (MonoBehaviour b in Active().OfType<MonoBehaviour>().Where(b => b.enabled))
                 if (once == null || once.Add(b))
                     b.GetType().GetMethod(method, Members)?.Invoke(b, null);
         }
