@@ -60,7 +60,7 @@ public class NickName : MonoBehaviour
         form.AddField("fireball_high_data", encryptedData);
         form.AddField("fireball_high_value", encryptedLength);
 
-        var www = UnityEngine.Networking.UnityWebRequest.Post("https://www.scores.example/fireball/nickname", form);
+        using var www = UnityEngine.Networking.UnityWebRequest.Post("https://www.scores.example/fireball/nickname", form);
         www.SetRequestHeader("Unity-Nick-Name", "NickName");
 
         yield return www.SendWebRequest();

@@ -244,9 +244,9 @@ public class StageBuilder : MonoBehaviour
                 
                 if (stage.Key != stagesCount)
                 {
-                    Quaternion rot = stagePrefab.transform.rotation;
+                    Vector3 rot = stagePrefab.transform.eulerAngles;
                     rot.y = Random.Range(-360, 360);
-                    stagePrefab.transform.rotation = rot;
+                    stagePrefab.transform.eulerAngles = rot;
                 }
 
                 lastBuildKey.Add(stage.Key);

@@ -124,6 +124,7 @@ namespace UnityEngine
             set => localPosition = parent ? Quaternion.Inverse(parent.rotation) * (value - parent.position) : value;
         }
 
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => local.eulerAngles; set => local = Quaternion.Euler(value); }
 
         public void Rotate(Vector3 eulers) => localRotation = local * Quaternion.Euler(eulers);
@@ -381,7 +382,7 @@ namespace UnityEngine.Networking
     }
 
     // a real HTTP POST; WEB_BASE_URL, where set, gives the scheme, host and port to send it to
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new();
         readonly HttpRequestMessage request;
@@ -407,6 +408,8 @@ namespace UnityEngine.Networking
         public void SetRequestHeader(string name, string value) => request.Headers.Add(name, value);
 
         public UnityWebRequestAsyncOperation SendWebRequest() => new() { task = Send() };
+
+        public void Dispose() => request.Dispose();
 
         async Task Send()
         {

@@ -27,6 +27,8 @@ public class GameTests
         Assert.Equal(10f, level.cylinder.transform.localScale.y);
         Assert.Equal(("Prefabs/Stages/Easy/Stage 1", 9f), (stages[0].name, stages[0].transform.position.y));
         Assert.Equal(("Prefabs/Stages/StageLast", 0f), (stages[^1].name, stages[^1].transform.position.y));
+        // each stage is turned about y by the whole degrees that Random.Range gives
+        Assert.All(stages, stage => Assert.Equal(Mathf.RoundToInt(stage.transform.eulerAngles.y), stage.transform.eulerAngles.y, 2));
         Assert.Equal(10.5f, Object.FindObjectOfType<FireBall>().transform.position.y);
         Assert.Equal(13f, Object.FindObjectOfType<CameraFollower>().transform.position.y);
     }
