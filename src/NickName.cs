@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
-using Form = UnityEngine.WWWForm;
 
 public class NickName : MonoBehaviour
 {
@@ -30,7 +29,7 @@ public class NickName : MonoBehaviour
 
     public void ShowPanel()
     {
-        nickNameInput.GetComponent<InputField>().text = PlayerPrefsManager.GetNickName() != null ? PlayerPrefsManager.GetNickName().ToString() : string.Empty;
+        nickNameInput.GetComponent<InputField>().text = PlayerPrefsManager.GetNickName() != null ? PlayerPrefsManager.GetNickName() : string.Empty;
         transform.localScale = new Vector3(1, 1, 1);
     }
 
@@ -47,7 +46,7 @@ public class NickName : MonoBehaviour
         SHA256 sha256 = SHA256Managed.Create();
         byte[] key = sha256.ComputeHash(Encoding.ASCII.GetBytes(password));
 
-        string unEncrypted = "name:" + nickNameInput.GetComponent<InputField>().text.ToString() + ";device_id:" + SystemInfo.deviceUniqueIdentifier;
+        string unEncrypted = "name:" + nickNameInput.GetComponent<InputField>().text + ";device_id:" + SystemInfo.deviceUniqueIdentifier;
         string dataToSend = HighScoreShare.EncryptString(unEncrypted, key, iv);
         string lengthToSend = HighScoreShare.EncryptString(dataToSend.Length.ToString(), key, iv);
 
@@ -56,7 +55,7 @@ public class NickName : MonoBehaviour
 
     IEnumerator StartSave(string encryptedData, string encryptedLength)
     {
-        Form form = new Form();
+        WWWForm form = new WWWForm();
         form.AddField("fireball_high_data", encryptedData);
         form.AddField("fireball_high_value", encryptedLength);
 
@@ -85,7 +84,7 @@ public class NickName : MonoBehaviour
 
             if (result == "Success") // Success
             {
-                PlayerPrefsManager.SetNickName(nickNameInput.GetComponent<InputField>().text.ToString());
+                PlayerPrefsManager.SetNickName(nickNameInput.GetComponent<InputField>().text);
                 nickNameButton.interactable = false; //Impossible to update nickname!
 
                 loader.SetActive(false);
