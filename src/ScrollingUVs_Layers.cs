@@ -18,8 +18,7 @@ public class ScrollingUVs_Layers : MonoBehaviour
 		}
 		
 		Renderer renderer = GetComponent<Renderer>();
-		int materialCount = PlayerPrefsManager.GetLastLiquidMaterial();
-		renderer.material = cMaterials[materialCount];
+		renderer.material = cMaterials[PlayerPrefsManager.GetLastLiquidMaterial()];
 	}
 
 	void LateUpdate() 

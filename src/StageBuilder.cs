@@ -71,11 +71,9 @@ public class StageBuilder : MonoBehaviour
         cylinder.transform.localScale = new Vector3(1, minScale, 1);
         
         Renderer renderer = cylinder.GetComponent<Renderer>();
-        int materialCount = PlayerPrefsManager.GetLastCylinderMaterial();
-        renderer.material = cMaterials[materialCount];
+        renderer.material = cMaterials[PlayerPrefsManager.GetLastCylinderMaterial()];
 
-        float fScaleCalc = minScale * 1.5f;
-        renderer.material.SetTextureScale("_MainTex", new Vector2(1, fScaleCalc));
+        renderer.material.SetTextureScale("_MainTex", new Vector2(1, minScale * 1.5f));
         
         SetupPercentage();
         SetupStageList();
@@ -135,9 +133,9 @@ public class StageBuilder : MonoBehaviour
             }
         }
 
-        easyCount = Mathf.RoundToInt(((float)currentEasyPercent / 100f) * (float)minScale);
-        mediumCount = Mathf.RoundToInt(((float)currentMediumPercent / 100f) * (float)minScale);
-        hardCount = Mathf.RoundToInt(((float)currentHardPercent / 100f) * (float)minScale);
+        easyCount = Mathf.RoundToInt(currentEasyPercent / 100f * minScale);
+        mediumCount = Mathf.RoundToInt(currentMediumPercent / 100f * minScale);
+        hardCount = Mathf.RoundToInt(currentHardPercent / 100f * minScale);
     }
 
     private void SetupStageList()
