@@ -30,12 +30,12 @@ public class NickName : MonoBehaviour
     public void ShowPanel()
     {
         nickNameInput.GetComponent<InputField>().text = PlayerPrefsManager.GetNickName() != null ? PlayerPrefsManager.GetNickName() : string.Empty;
-        transform.localScale = new Vector3(1, 1, 1);
+        transform.localScale = Vector3.one;
     }
 
     public void HidePanel()
     {
-        transform.localScale = new Vector3(0, 0, 0);
+        transform.localScale = Vector3.zero;
     }
 
     public void SaveNickName()

@@ -217,7 +217,7 @@ public class StageBuilder : MonoBehaviour
                         }
                         
                         Helix helix = stagePrefab.transform.GetChild(i).GetComponent<Helix>();
-                        stagePrefab.transform.GetChild(i).transform.localPosition = new Vector3(0f, 0f, 0f);
+                        stagePrefab.transform.GetChild(i).transform.localPosition = Vector3.zero;
                         stagePrefab.transform.GetChild(i).gameObject.layer = helix.layer;
                         
                         float rotY = helix.rot > 180 ? helix.rot - 360 : helix.rot;
