@@ -95,18 +95,18 @@ public class PlayerPrefsManager
 
     public static void SetLastCylinderMaterial()
     {
-        int materialCount = GetLastCylinderMaterial();
+        int materialIndex = GetLastCylinderMaterial();
 
-        if ((materialCount + 1) > (7)) //Cylinder materials can change from 1 to 7!
+        if ((materialIndex + 1) > 7) //Cylinder materials can change from 1 to 7!
         {
-            materialCount = 1;
+            materialIndex = 1;
         }
         else
         {
-            materialCount++;
+            materialIndex++;
         }
 
-        PlayerPrefs.SetInt(LAST_CYLINDER_MATERIAL, materialCount);
+        PlayerPrefs.SetInt(LAST_CYLINDER_MATERIAL, materialIndex);
     }
 
     public static int GetLastCylinderMaterial()
@@ -121,18 +121,18 @@ public class PlayerPrefsManager
 
     public static void SetLastLiquidMaterial()
     {
-        int materialCount = GetLastLiquidMaterial();
+        int materialIndex = GetLastLiquidMaterial();
 
-        if ((materialCount + 1) > (7)) //Liquid materials can change from 1 to 7!
+        if ((materialIndex + 1) > 7) //Liquid materials can change from 1 to 7!
         {
-            materialCount = 1;
+            materialIndex = 1;
         }
         else
         {
-            materialCount++;
+            materialIndex++;
         }
 
-        PlayerPrefs.SetInt(LAST_LIQUID_MATERIAL, materialCount);
+        PlayerPrefs.SetInt(LAST_LIQUID_MATERIAL, materialIndex);
     }
 
     public static int GetLastLiquidMaterial()

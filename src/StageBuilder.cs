@@ -183,7 +183,7 @@ public class StageBuilder : MonoBehaviour
 
     public IEnumerator BuildStages()
     {
-        int stagesCount = minScale - 1;
+        int firstStageKey = minScale - 1;
         
         foreach (var stage in stages)
         {
@@ -197,7 +197,7 @@ public class StageBuilder : MonoBehaviour
 
             screenPos.y = (screenPos.y + (Camera.main.pixelHeight / 2));
             
-            if (screenPos.x > 0f && screenPos.x < Camera.main.pixelWidth && screenPos.y > 0f && screenPos.y < Camera.main.pixelHeight && screenPos.z > 0f || stage.Key == stagesCount || stage.Key == 0)
+            if (screenPos.x > 0f && screenPos.x < Camera.main.pixelWidth && screenPos.y > 0f && screenPos.y < Camera.main.pixelHeight && screenPos.z > 0f || stage.Key == firstStageKey || stage.Key == 0)
             {
                 GameObject stagePrefab;
 
@@ -240,7 +240,7 @@ public class StageBuilder : MonoBehaviour
 
                 stagePrefab.transform.position = new Vector3(0, stage.Key, 0);
                 
-                if (stage.Key != stagesCount)
+                if (stage.Key != firstStageKey)
                 {
                     Vector3 rot = stagePrefab.transform.eulerAngles;
                     rot.y = Random.Range(-360, 360);
